@@ -65,7 +65,7 @@ namespace PhotoBooth
                 // none before editing.
                 CacheHelper.CurrentFrame = 0;
                 App.Frames[CacheHelper.CurrentFrame].Effect = "none";
-                App.Frames[CacheHelper.CurrentFrame].SourceBitmap = new WriteableBitmap(b);
+                App.EditorBitmap = new WriteableBitmap(b);
                 NavigationService.Navigate<EditPage>();
             } 
 
@@ -116,7 +116,7 @@ namespace PhotoBooth
                 ((Image)(this.FindName("Frame2x2_" + i + "Image"))).Source = App.Frames[i].PreviewBitmap;
             }
 
-            // Any border value other than white or black leaves the preview background as it was.
+            // Any border value other than white or black clears the preview background.
             if (SettingsHelper.Border == "white")
             {
                 Preview1x4Grid.Background = new SolidColorBrush(Colors.White);
@@ -126,6 +126,11 @@ namespace PhotoBooth
             {
                 Preview1x4Grid.Background = new SolidColorBrush(Colors.Black);
                 Preview2x2Grid.Background = new SolidColorBrush(Colors.Black);
+            }
+            else
+            {
+                Preview1x4Grid.Background = null;
+                Preview2x2Grid.Background = null;
             }
 
             // Save is enabled first and disabled if any frame has no source photo, so it is only
@@ -225,15 +230,17 @@ namespace PhotoBooth
         }
 
         /// <summary>
-        /// Frames are set to null here, so code that reads App.Frames afterwards must deal with
-        /// empty slots.
+        /// Frames are replaced by new empty frames, and the page shows them at once.
         /// </summary>
         private void NewMenu_Click(object sender, EventArgs e)
         {
             for (int i = 0; i < App.Frames.Length; i++)
             {
-                App.Frames[i] = null;
+                App.Frames[i] = new Model.Frame();
+                ((Image)(this.FindName("Frame1x4_" + i + "Image"))).Source = App.Frames[i].PreviewBitmap;
+                ((Image)(this.FindName("Frame2x2_" + i + "Image"))).Source = App.Frames[i].PreviewBitmap;
             }
+            GetApplicationBarIconButton(ApplicationBarIconButtonIndex.Save).IsEnabled = false;
             CacheHelper.DeleteFiles();
             CacheHelper.CurrentFrame = 0;           
         }

@@ -37,13 +37,12 @@ namespace PhotoBooth.Utilities
             {
                 for (int i = 0; i < App.Frames.Length; i++)
                 {
-                    // Frames are restored in order and the loop stops at the first frame with no
-                    // saved files or size, so frames after a gap are never restored even if their
-                    // files exist.
+                    // A frame with no saved files or size is passed over; the frames after it
+                    // are still restored.
                     if (!isf.FileExists(FrameSourceFileNameKey + i + FileExtensionKey) ||
                         !PhoneApplicationService.Current.State.ContainsKey(FrameCroppedSizeKey + i) ||
                         !isf.FileExists(FrameCroppedFileNameKey + i + FileExtensionKey))
-                        break;
+                        continue;
 
                     // Restore source bitmap
                     using (var file = isf.OpenFile(FrameSourceFileNameKey + i + FileExtensionKey, FileMode.Open, FileAccess.Read))
@@ -89,6 +88,10 @@ namespace PhotoBooth.Utilities
 
                     // Restore effected
                     App.Frames[i].Effect = Get(FrameEffectKey + i, string.Empty);
+
+                    // The preview is made again from the cropped bitmap with the restored effect.
+                    App.Frames[i].PreviewBitmap = App.Frames[i].Effect == "grayscale" ? App.Frames[i].CroppedBitmap.Grayscale()
+                        : App.Frames[i].Effect == "sepia" ? App.Frames[i].CroppedBitmap.Sepia() : App.Frames[i].CroppedBitmap.Clone();
                 }
 
                 if (isf.FileExists(EditorBitmapFileNameKey + FileExtensionKey) &&

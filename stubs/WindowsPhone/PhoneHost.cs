@@ -291,13 +291,15 @@ namespace WindowsPhone
                 else if (element is Image && element.Name != null)
                     text.Append("image " + element.Name + ": " + (bitmap == null ? "empty" : bitmap.PixelWidth + "x" + bitmap.PixelHeight
                         + ", centre #" + ((uint)bitmap.Data[bitmap.PixelHeight / 2 * bitmap.PixelWidth + bitmap.PixelWidth / 2]).ToString("X8")) + "\n");
+                else if (element is HyperlinkButton)
+                    text.Append("link: " + Text(element) + "\n");
                 else if (element is ListPicker)
                     text.Append("picker " + element.Name + ": " + ((ListPicker)element).SelectedItem + "\n");
             }
             var bar = Page.ApplicationBar;
             Func<System.Collections.IList, string> items = list => string.Join(", ", list.Cast<ApplicationBarMenuItem>().Select(i => i.Text + (i.IsEnabled ? "" : " (disabled)")));
             if (bar != null)
-                text.Append("buttons: " + items(bar.Buttons) + "\nmenu: " + items(bar.MenuItems) + "\n");
+                text.Append("buttons: " + items(bar.Buttons) + "\n" + (bar.MenuItems.Count > 0 ? "menu: " + items(bar.MenuItems) + "\n" : ""));
             if (RadMessageBox.Open != null)
                 text.Append("message box: " + RadMessageBox.Open + "\n");
             return text.ToString();
@@ -332,7 +334,11 @@ namespace WindowsPhone
                         var picker = (ListPicker)Find(args[0]);
                         Touch(() => picker.SelectedItem = picker.Items.First(i => i.ToString() == args[1]));
                         break;
-                    case "answer": Touch(() => RadMessageBox.Close(int.Parse(rest))); break;
+                    case "answer":
+                        if (RadMessageBox.Open == null)
+                            throw new InvalidOperationException("no message box is open");
+                        Touch(() => RadMessageBox.Close(int.Parse(rest)));
+                        break;
                     case "photo": Photo(rest); break;
                     case "cancel": Complete(new PhotoResult { TaskResult = TaskResult.Cancel }); break;
                     case "back": Back(); break;

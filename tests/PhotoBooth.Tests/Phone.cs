@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using Microsoft.Phone.Marketplace;
@@ -42,6 +43,18 @@ namespace PhotoBooth.Tests
                 Host.Execute(line);
         }
 
+        public string Screen { get { return Host.Running ? Host.Show() : ""; } }
+        public string Said { get { return Output.ToString(); } }
+
+        // Fills a frame of the 1x4 layout from the photo chooser; the lines run in the editor.
+        public void Edit(int frame, string photo, params string[] lines)
+        {
+            Do("tap Frame1x4_" + frame + "Image", "answer 1", "photo " + photo);
+            Do(lines);
+        }
+
+        public Visibility Visibility(string name) { return Host.Find(name).Visibility; }
+
         public WriteableBitmap Shown(string image) { return (WriteableBitmap)((Image)Host.Find(image)).Source; }
 
         public int Pixel(string image, int x, int y) { return Shown(image).Pixels[y * Shown(image).PixelWidth + x]; }
@@ -67,7 +80,10 @@ namespace PhotoBooth.Tests
         public void Dispose()
         {
             LicenseInformation.Trial = true;
-            Directory.Delete(Pictures, true);
+            if (File.Exists(Pictures))
+                File.Delete(Pictures);
+            else
+                Directory.Delete(Pictures, true);
         }
     }
 }
