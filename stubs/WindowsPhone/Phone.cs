@@ -75,7 +75,19 @@ namespace Microsoft.Phone.Controls
             _navigating = true;
             try
             {
-                page = page ?? Create(uri);
+                try
+                {
+                    page = page ?? Create(uri);
+                }
+                catch (Exception ex) when (!(ex is TargetInvocationException))
+                {
+                    // A page that cannot be made fails the navigation; unless handled, it escapes.
+                    var failed = new NavigationFailedEventArgs { Exception = ex };
+                    NavigationFailed?.Invoke(this, failed);
+                    if (failed.Handled)
+                        return;
+                    throw;
+                }
                 var old = Content as PhoneApplicationPage;
                 var e = new NavigationEventArgs(page, uri);
                 if (old != null)
@@ -115,7 +127,7 @@ namespace Microsoft.Phone.Controls
             }
             catch (TargetInvocationException ex)
             {
-                throw ex.InnerException;
+                throw new TargetInvocationException(ex.InnerException);
             }
             foreach (var pair in parts.Skip(1).SelectMany(q => q.Split('&')).Select(p => p.Split('=')))
                 page.NavigationContext.QueryString[Uri.UnescapeDataString(pair[0])] = Uri.UnescapeDataString(pair.Length > 1 ? pair[1] : "");
