@@ -159,7 +159,7 @@ namespace System.Windows.Controls
         protected virtual void OnNavigatedFrom(NavigationEventArgs e) { }
         protected virtual void OnNavigatingFrom(NavigatingCancelEventArgs e) { }
         internal void NavigatedTo(NavigationEventArgs e) { OnNavigatedTo(e); }
-        internal void NavigatedFrom(NavigationEventArgs e) { OnNavigatingFrom(new NavigatingCancelEventArgs { Uri = e.Uri }); OnNavigatedFrom(e); }
+        internal void NavigatedFrom(NavigationEventArgs e) { OnNavigatingFrom(new NavigatingCancelEventArgs()); OnNavigatedFrom(e); }
     }
 
     public class HyperlinkButton : ContentControl

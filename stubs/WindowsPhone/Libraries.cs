@@ -86,16 +86,14 @@ namespace Telerik.Windows.Controls
 
 namespace Microsoft.Xna.Framework.Media
 {
-    public sealed class Picture : IDisposable
+    public sealed class Picture
     {
         readonly string _path;
         internal Picture(string path) { _path = path; }
-        public string Name { get { return Path.GetFileName(_path); } }
         public Stream GetImage() { return File.OpenRead(_path); }
-        public void Dispose() { }
     }
 
-    public sealed class MediaLibrary : IDisposable
+    public sealed class MediaLibrary
     {
         internal static string Folder = "Pictures";
 
@@ -115,7 +113,5 @@ namespace Microsoft.Xna.Framework.Media
             PhoneHost.Say("media library: saved " + path);
             return new Picture(path);
         }
-
-        public void Dispose() { }
     }
 }

@@ -221,7 +221,6 @@ namespace System.Windows.Media.Imaging
         }
 
         public int[] Pixels { get { return Data; } }
-        public void Invalidate() { }
     }
 
     public static class WriteableBitmapExtensions

@@ -82,14 +82,14 @@ namespace Microsoft.Phone.Controls
                 catch (Exception ex) when (!(ex is TargetInvocationException))
                 {
                     // A page that cannot be made fails the navigation; unless handled, it escapes.
-                    var failed = new NavigationFailedEventArgs { Exception = ex };
+                    var failed = new NavigationFailedEventArgs();
                     NavigationFailed?.Invoke(this, failed);
                     if (failed.Handled)
                         return;
                     throw;
                 }
                 var old = Content as PhoneApplicationPage;
-                var e = new NavigationEventArgs(page, uri);
+                var e = new NavigationEventArgs();
                 if (old != null)
                 {
                     old.NavigatedFrom(e);
@@ -170,8 +170,6 @@ namespace Microsoft.Phone.Shell
     {
         public IList Buttons { get; } = new List<object>();
         public IList MenuItems { get; } = new List<object>();
-        public bool IsVisible { get; set; }
-        public bool IsMenuEnabled { get; set; }
     }
 
     public class ApplicationBarMenuItem
@@ -183,10 +181,7 @@ namespace Microsoft.Phone.Shell
         public event EventHandler Click;
     }
 
-    public class ApplicationBarIconButton : ApplicationBarMenuItem
-    {
-        public Uri IconUri { get; set; }
-    }
+    public class ApplicationBarIconButton : ApplicationBarMenuItem { }
 }
 
 namespace Microsoft.Phone.Tasks

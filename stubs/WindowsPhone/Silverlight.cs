@@ -211,8 +211,6 @@ namespace System.Windows
 
     public static class MessageBox
     {
-        public static MessageBoxResult Show(string messageBoxText) { return Show(messageBoxText, "", MessageBoxButton.OK); }
-
         public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button)
         {
             PhoneHost.Say("message box: " + caption + ": " + messageBoxText + " [OK]");
@@ -267,21 +265,11 @@ namespace System.Windows.Interop
 
 namespace System.Windows.Navigation
 {
-    public class NavigationEventArgs : EventArgs
-    {
-        public NavigationEventArgs(object content, Uri uri) { Content = content; Uri = uri; }
-        public object Content { get; private set; }
-        public Uri Uri { get; private set; }
-    }
-
-    public class NavigatingCancelEventArgs : ComponentModel.CancelEventArgs
-    {
-        public Uri Uri { get; internal set; }
-    }
+    public class NavigationEventArgs : EventArgs { }
+    public class NavigatingCancelEventArgs : ComponentModel.CancelEventArgs { }
 
     public class NavigationFailedEventArgs : EventArgs
     {
-        public Exception Exception { get; internal set; }
         public bool Handled { get; set; }
     }
 
@@ -294,7 +282,6 @@ namespace System.Windows.Navigation
     {
         readonly Microsoft.Phone.Controls.PhoneApplicationFrame _frame;
         internal NavigationService(Microsoft.Phone.Controls.PhoneApplicationFrame frame) { _frame = frame; }
-        public bool CanGoBack { get { return _frame.CanGoBack; } }
         public bool Navigate(Uri source) { return _frame.Navigate(source); }
         public void GoBack() { _frame.GoBack(); }
     }

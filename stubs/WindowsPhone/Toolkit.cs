@@ -11,7 +11,6 @@ namespace Microsoft.Phone.Controls
     public class GestureEventArgs : EventArgs
     {
         public object OriginalSource { get; internal set; }
-        public bool Handled { get; set; }
     }
 
     public class DragDeltaGestureEventArgs : GestureEventArgs

@@ -24,8 +24,7 @@ namespace WindowsPhone
             var text = uri.OriginalString;
             var split = text.IndexOf(";component/", StringComparison.Ordinal);
             var name = text.Substring(1, split - 1);
-            var assembly = new[] { component.GetType().Assembly, Application.Current?.GetType().Assembly }
-                .FirstOrDefault(a => a?.GetName().Name == name) ?? AppDomain.CurrentDomain.GetAssemblies().Last(a => a.GetName().Name == name);
+            var assembly = new[] { component.GetType().Assembly, Application.Current?.GetType().Assembly }.First(a => a?.GetName().Name == name);
             return Read(assembly, text.Substring(split + 11));
         }
 
