@@ -45,9 +45,10 @@ namespace PhotoBooth
 
         protected override void OnNavigatedFrom(NavigationEventArgs e)
         {
-            // Clearing here drops the editor bitmap after the page is left, whether OK or Cancel
-            // was pressed.
-            App.EditorBitmap = null;
+            // The editor bitmap is dropped only when the page is gone back from (OK, Cancel or
+            // Back); leaving the app keeps it for the return.
+            if (e.NavigationMode == NavigationMode.Back)
+                App.EditorBitmap = null;
 
             base.OnNavigatedFrom(e);
         }

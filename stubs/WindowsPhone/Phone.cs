@@ -48,6 +48,12 @@ namespace Microsoft.Phone.Controls
             Navigate(journal.Last());
         }
 
+        // Leaving the app for the phone's start screen: the page is navigated from, as to a new page.
+        internal void Leave()
+        {
+            (Content as PhoneApplicationPage)?.NavigatedFrom(new NavigationEventArgs { NavigationMode = NavigationMode.New });
+        }
+
         public bool Navigate(Uri source)
         {
             _pending.Enqueue(source);
@@ -89,7 +95,7 @@ namespace Microsoft.Phone.Controls
                     throw;
                 }
                 var old = Content as PhoneApplicationPage;
-                var e = new NavigationEventArgs();
+                var e = new NavigationEventArgs { NavigationMode = forward ? NavigationMode.New : NavigationMode.Back };
                 if (old != null)
                 {
                     old.NavigatedFrom(e);

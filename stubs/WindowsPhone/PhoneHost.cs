@@ -87,7 +87,11 @@ namespace WindowsPhone
         // Tombstones the app: its state is kept by the phone, its process dropped.
         public void Deactivate()
         {
-            Touch(() => PhoneApplicationService.Current.RaiseDeactivated());
+            Touch(() =>
+            {
+                PhoneApplicationFrame.Current.Leave();
+                PhoneApplicationService.Current.RaiseDeactivated();
+            });
             if (!Running)
                 return;
             IsolatedStorageSettings.ApplicationSettings.Save();

@@ -265,7 +265,13 @@ namespace System.Windows.Interop
 
 namespace System.Windows.Navigation
 {
-    public class NavigationEventArgs : EventArgs { }
+    public enum NavigationMode { New, Back }
+
+    public class NavigationEventArgs : EventArgs
+    {
+        public NavigationMode NavigationMode { get; internal set; }
+    }
+
     public class NavigatingCancelEventArgs : ComponentModel.CancelEventArgs { }
 
     public class NavigationFailedEventArgs : EventArgs

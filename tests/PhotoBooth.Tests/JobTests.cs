@@ -182,6 +182,8 @@ namespace PhotoBooth.Tests
                 Assert.Equal(Phone.Grey, _phone.Pixel("Frame1x4_" + i + "Image", 10, 10));
             Assert.Contains("save (disabled)", _phone.Screen);
             Assert.Empty(Phone.StoreFiles("*.dat"));
+            _phone.Do("button settings", "back");
+            Assert.Contains("save (disabled)", _phone.Screen);
             _phone.Do("tap Frame1x4_2Image");
             Assert.Contains("message box: Source", _phone.Screen);
         }
