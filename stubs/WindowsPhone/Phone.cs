@@ -48,12 +48,6 @@ namespace Microsoft.Phone.Controls
             Navigate(journal.Last());
         }
 
-        // Leaving the app for the phone's start screen: the page is navigated from, as to a new page.
-        internal void Leave()
-        {
-            (Content as PhoneApplicationPage)?.NavigatedFrom(new NavigationEventArgs { NavigationMode = NavigationMode.New });
-        }
-
         public bool Navigate(Uri source)
         {
             _pending.Enqueue(source);

@@ -14,6 +14,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
+using System.Windows.Navigation;
 using System.Windows.Threading;
 using System.Xml.Linq;
 using Microsoft.Phone.Controls;
@@ -89,7 +90,8 @@ namespace WindowsPhone
         {
             Touch(() =>
             {
-                PhoneApplicationFrame.Current.Leave();
+                // Leaving for the start screen navigates the page away, as to a new page.
+                Page.NavigatedFrom(new NavigationEventArgs { NavigationMode = NavigationMode.New });
                 PhoneApplicationService.Current.RaiseDeactivated();
             });
             if (!Running)
