@@ -13,7 +13,7 @@ namespace PhotoBooth.Utilities
         const string FrameEffectKey = "FrameEffect_";
         const string FrameSourceFileNameKey = "FrameSource_";
         const string FrameCroppedFileNameKey = "FrameCropped_";
-        const string FrameCroppedSizeKey = "FrameCroppedSize_";
+        const string FrameSourceSizeKey = "FrameCroppedSize_";
         const string EditorBitmapFileNameKey = "EditorBitmap";
         const string EditorBitmapSizeKey = "EditorBitmapSize";
         const string FileExtensionKey = ".dat";
@@ -40,7 +40,7 @@ namespace PhotoBooth.Utilities
                     // A frame with no saved files or size is passed over; the frames after it
                     // are still restored.
                     if (!isf.FileExists(FrameSourceFileNameKey + i + FileExtensionKey) ||
-                        !PhoneApplicationService.Current.State.ContainsKey(FrameCroppedSizeKey + i) ||
+                        !PhoneApplicationService.Current.State.ContainsKey(FrameSourceSizeKey + i) ||
                         !isf.FileExists(FrameCroppedFileNameKey + i + FileExtensionKey))
                         continue;
 
@@ -49,11 +49,10 @@ namespace PhotoBooth.Utilities
                     {
                         using(var br = new BinaryReader(file))
                         {
-                            // The key is named for the cropped size, but it holds the source
-                            // bitmap's pixel size, written when the frame is saved on
-                            // deactivation; the file holds just the raw pixels, so this size is
-                            // what lets them be read back.
-                            var size = Get(FrameCroppedSizeKey + i, Size.Empty);
+                            // The source bitmap's pixel size is written when the frame is saved
+                            // on deactivation; the file holds just the raw pixels, so this size
+                            // is what lets them be read back.
+                            var size = Get(FrameSourceSizeKey + i, Size.Empty);
                             App.Frames[i].SourceBitmap = new WriteableBitmap((int)(size.Width), (int)(size.Height));
                             // Each pixel is a 32-bit int, so a 640x480 bitmap needs 307200 * 4 =
                             // 1228800 bytes.
@@ -145,7 +144,7 @@ namespace PhotoBooth.Utilities
 
                         // This size has to be stored next to the file, since restoring needs it to
                         // rebuild the bitmap before reading its pixels.
-                        Add(FrameCroppedSizeKey + i, new Size(App.Frames[i].SourceBitmap.PixelWidth, App.Frames[i].SourceBitmap.PixelHeight));
+                        Add(FrameSourceSizeKey + i, new Size(App.Frames[i].SourceBitmap.PixelWidth, App.Frames[i].SourceBitmap.PixelHeight));
 
                         // Save cropped bitmap
                         using (var file = isf.OpenFile(FrameCroppedFileNameKey + i + FileExtensionKey, FileMode.Create, FileAccess.Write, FileShare.None))
