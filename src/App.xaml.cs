@@ -15,10 +15,6 @@ namespace PhotoBooth
 {
     public partial class App : Application
     {
-        /// <summary>
-        /// Static setup, run before any page: the frame size and four empty frames, so each index
-        /// in Frames is never null at start.
-        /// </summary>
         public const int BorderLength = 25;
 
         public static readonly Size FrameSize;
@@ -41,6 +37,10 @@ namespace PhotoBooth
 
         public PhoneApplicationFrame RootFrame { get; private set; }
 
+        /// <summary>
+        /// Static setup, run before any page: the frame size and four empty frames, so each index
+        /// in Frames is never null at start.
+        /// </summary>
         static App()
         {
             FrameSize = new Size(373,480);
